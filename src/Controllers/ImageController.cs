@@ -1,0 +1,58 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Web.Mvc;
+using NLog;
+using Scada.WebEngine.Data.MetadataFormat;
+
+namespace Scada.WebEngine.WebApplication.Controllers
+{
+    /// <summary>
+    /// Image controller.
+    /// </summary>
+    public class ImageController : Controller
+    {
+        /// <summary>
+        /// Логгер
+        /// </summary>
+        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// c'tor
+        /// </summary>
+        public ImageController()
+        {
+            Logger.Debug("c'tor");
+        }
+
+        /// <summary>
+        /// Отобразить представление.
+        /// </summary>
+        /// <param name="id">Название файла картинки.</param>
+        /// <returns></returns>
+        public ActionResult Value(string id)
+        {
+            Logger.Debug("Value ('{0}'): Start", id);
+
+            try
+            {
+                string contentType;
+                var path = ((WorkspaceContext)Global.WorkspaceContext).GetImageFile(id, out contentType);
+
+                Response.ContentType = contentType;
+                Response.AddHeader("Content-Disposition", "inline");
+                Response.WriteFile(path);
+                Response.End();
+
+
+                Logger.Debug("Value ('{0}'): Completed", id);
+
+                return null;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, ex.Message);
+                throw;
+            }
+        }
+    }
+}
