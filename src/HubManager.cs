@@ -57,7 +57,7 @@ namespace Scada.WebEngine.WebApplication
 
         #region IControllerEventSink Members
 
-        public void DisconnectAllClients(string message, bool forceRestartSession)
+        public void DisconnectAllClients(string message, bool force)
         {
             // The keys are copied to an array first so entries can be removed while iterating;
             // contexts are stopped before the clients are told, so no further pushes go out for
@@ -67,7 +67,7 @@ namespace Scada.WebEngine.WebApplication
 
             // One broadcast reaches every connected browser, including any whose context was never
             // registered here.
-            _scadaHub.Clients.All.OnDisconnect(message, forceRestartSession);
+            _scadaHub.Clients.All.OnDisconnect(message, force);
         }
 
         public void DisconnectClient(string connectionId, string message, bool forceRestartSession)

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Scada.WebEngine.WebApplication.WebApiApplication" Language="C#" %>
