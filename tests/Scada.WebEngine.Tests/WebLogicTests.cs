@@ -24,7 +24,6 @@ namespace Scada.WebEngine.Tests
         {
             _manager.LoadDataBundle("Demo");
             _template = new TemplateModelContext(_manager);
-            _template.Functions.Add(new FunctionTemplate { Name = "ShowEvents", Type = "ScreenSwitch", Screen = "EventList", Frame = "Popup" });
             _server.Start();
         }
 
