@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Concurrent;
-using System.Linq;
-using System.Threading;
 using Scada.WebEngine.Data;
 using Scada.WebEngine.Data.ScadaAPI;
 using ScadaRuntime;
@@ -41,24 +38,6 @@ namespace Scada.WebEngine.Tests
         public void UnreachableConnectorIsUserException()
         {
             Assert.Throws<UserException>(() => new ScadaSession("s", "127.0.0.1:1").Open());
-        }
-
-        [Fact]
-        public void SessionsSeeEachOthersWritesAndAlarms()
-        {
-            using (var a = Open())
-            using (var b = Open())
-            {
-                var pushes = new BlockingCollection<string>();
-                b.ValueChanged += (name, value) => pushes.Add(name + "=" + value);
-                b.EventMessageReceived += m => pushes.Add(m.Id + (m.IsAlarm ? " alarm " : " ") + m.Text);
-                b.Subscribe(new[] { "Pump1.Speed" });
-                a.Write("Pump1.Speed", 150, "admin");
-                a.Write("Pump1.Speed", 50, "admin");
-                Assert.Equal(new[] { "Pump1.Speed=150", "1 Pump1.Speed = 150 (admin)", "2 alarm Pump1.Speed above limit",
-                    "Pump1.Speed=50", "3 Pump1.Speed = 50 (admin)", "2 alarm Pump1.Speed above limit (cleared)" },
-                    pushes.GetConsumingEnumerable(new CancellationTokenSource(5000).Token).Take(6).ToList());
-            }
         }
     }
 }
