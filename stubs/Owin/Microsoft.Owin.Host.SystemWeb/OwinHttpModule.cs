@@ -69,8 +69,7 @@ namespace Microsoft.Owin.Host.SystemWeb
                 { "owin.ResponseBody", body },
                 { "owin.ResponseStatusCode", 200 },
                 { "server.IsLocal", request.IsLocal },
-                { "server.RemoteIpAddress", request.UserHostAddress },
-                { "server.User", context.User }
+                { "server.RemoteIpAddress", request.UserHostAddress }
             };
             body.Environment = env;
 
