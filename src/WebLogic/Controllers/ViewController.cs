@@ -47,6 +47,8 @@ namespace Scada.WebEngine.WebLogic.Controllers
         {
             var template = _context.Template.Screens.FirstOrDefault(s => s.Id == screenId)
                 ?? throw new UserException(string.Format(Resources.WebLogic_ScreenNotFound, screenId));
+            FrameInstance frame;
+            if (_frames.TryGetValue(frameId, out frame) && frame.ScreenId == screenId) return;
             var screen = JsonConvert.DeserializeObject<ScreenInstance>(JsonConvert.SerializeObject(template));
             var names = screen.Elements.Select(e => e.VariableName).Where(n => n != null)
                 .Concat(screen.AggregatedElements.SelectMany(a => a.VariableNames)).Distinct().ToList();
@@ -55,15 +57,13 @@ namespace Scada.WebEngine.WebLogic.Controllers
             foreach (var e in screen.Elements.Where(e => e.VariableName != null)) e.Value = ValueOf(e.VariableName);
             foreach (var a in screen.AggregatedElements) a.Value = a.VariableNames.Sum(ValueOf);
             var sink = _context.Sink;
-            FrameInstance frame;
-            if (!_frames.TryGetValue(frameId, out frame))
+            if (frame == null)
             {
                 _frames[frameId] = frame = new FrameInstance { Id = frameId, ScreenId = screenId };
                 sink.OnElementLoaded(_context.Session, frame);
             }
             else
             {
-                if (frame.ScreenId == screenId) return;
                 UnloadScreen(frameId);
                 frame.ScreenId = screenId;
                 sink.OnElementPropertyChanged(_context.Session, frame, "ScreenId");
