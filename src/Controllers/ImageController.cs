@@ -41,7 +41,7 @@ namespace Scada.WebEngine.WebApplication.Controllers
                 Response.ContentType = contentType;
                 Response.AddHeader("Content-Disposition", "inline");
                 Response.WriteFile(path);
-                Response.End();
+                HttpContext.ApplicationInstance.CompleteRequest();
 
 
                 Logger.Debug("Value ('{0}'): Completed", id);
