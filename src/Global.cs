@@ -85,6 +85,9 @@ namespace Scada.WebEngine.WebApplication
 					{
 						if (_workspaceContext == null)
 						{
+							if (_dataBundleManager != null)
+								_dataBundleManager.Dispose();
+
 							_dataBundleManager = new DataBundleManager(ConfigurationManager.AppSettings["DataDirectoryPath"]);
 							_dataBundleManager.FileSystemDataBundleRemoved += DataBundleManager_FileSystemDataBundleRemoved;
 
