@@ -186,7 +186,7 @@ namespace Scada.WebEngine.WebApplication
 			}
 		}
 
-		public static bool IsEnableClientSideLoggingEnabled
+		public static bool IsClientSideLoggingEnabled
 		{
 			get { return GetConfigurationValue("EnableClientSideLogging"); }
 		}
