@@ -22,7 +22,7 @@ namespace Scada.WebEngine.WebApplication
         /// <summary>
         /// Default resolver.
         /// </summary>
-        private readonly IContractResolver _defaultContractSerializer;
+        private readonly IContractResolver _defaultContractResolver;
         
         /// <summary>
         /// Assembly.
@@ -35,7 +35,7 @@ namespace Scada.WebEngine.WebApplication
         /// </summary>
         public SignalRContractResolver()
         {
-            _defaultContractSerializer = new DefaultContractResolver();
+            _defaultContractResolver = new DefaultContractResolver();
             _camelCaseContractResolver = new CamelCasePropertyNamesContractResolver();
             _assembly = typeof(Connection).Assembly;
         }
@@ -48,7 +48,7 @@ namespace Scada.WebEngine.WebApplication
         public JsonContract ResolveContract(Type type)
         {
             if (type.Assembly.Equals(_assembly))
-                return _defaultContractSerializer.ResolveContract(type);
+                return _defaultContractResolver.ResolveContract(type);
             return _camelCaseContractResolver.ResolveContract(type);
         }
     }
