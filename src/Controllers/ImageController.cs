@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Web.Mvc;
 using NLog;
-using Scada.WebEngine.Data.MetadataFormat;
 
 namespace Scada.WebEngine.WebApplication.Controllers
 {
@@ -36,7 +35,7 @@ namespace Scada.WebEngine.WebApplication.Controllers
             try
             {
                 string contentType;
-                var path = ((WorkspaceContext)Global.WorkspaceContext).GetImageFile(id, out contentType);
+                var path = Global.WorkspaceContext.GetImageFile(id, out contentType);
 
                 Response.ContentType = contentType;
                 Response.AddHeader("Content-Disposition", "inline");
